@@ -1240,7 +1240,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
         /// </summary>
         public void DeviceListRemoveInactive()
         {
-            // removes all FBlocks which are not in state "active"
+            // removes all FBlocks which are not in state "available"
             for (int d = mDeviceList.Count - 1; d >= 0 ; d--)
             {
                 // Both loops run backwards so that removing a node or device does not shift the
@@ -1249,7 +1249,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
                 for (int f = nodes.Count - 1; f >= 0; f--)
                 {
                     GDCFBlock fblock = (GDCFBlock)nodes[f].Tag;
-                    if (fblock.FBlockState != FBlockState.Active)
+                    if (fblock.FBlockState != FBlockState.Available)
                     {
                         nodes.Remove(nodes[f]);                    
                     }

@@ -185,7 +185,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             IFCatNode fblockNode = Core.Instance.FCatDatabase.GetFBlockNode(fblockID);
             // Empty when there is no catalog node or the attribute read fails.
             if (fblockNode != null &&
-                fblockNode.GetAttrString(FCatAttr.FB_PRIVATE_SHORTNAME, ref fblockName) != FCatResult.Ok)
+                fblockNode.GetAttrString(FCatAttr.FB_PRIVATE_SHORTNAME, ref fblockName) != FCatResult.FCAT_RC_OK)
 			{
 				fblockName = string.Empty;
 			}
@@ -215,7 +215,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
 
             IFCatNode functionNode = Core.Instance.FCatDatabase.GetFunctionNode(fblockID, instID, funcionID);
             if (functionNode != null &&
-                functionNode.GetAttrString(FCatAttr.FUNCTION_PRIVATE_NAME, ref functionName) != FCatResult.Ok)
+                functionNode.GetAttrString(FCatAttr.FUNCTION_PRIVATE_NAME, ref functionName) != FCatResult.FCAT_RC_OK)
             {
                 functionName = string.Empty;
             }
@@ -228,7 +228,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             int functionClass = 0;
             IFCatNode functionNode = Core.Instance.FCatDatabase.GetFunctionNode(fblockID, instID, funcionID);
             if (functionNode != null &&
-                functionNode.GetAttrInt(FCatAttr.FUNCTION_CLASS, ref functionClass) != FCatResult.Ok)
+                functionNode.GetAttrInt(FCatAttr.FUNCTION_CLASS, ref functionClass) != FCatResult.FCAT_RC_OK)
             {
                 functionClass = 0;
             }

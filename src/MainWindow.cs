@@ -2081,8 +2081,8 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
                         GUIDataClasses.GDCDevice selectedDevice
                             = (GUIDataClasses.GDCDevice)mSystemView.SelectedNode.Tag;
                         mToolStrip2_InfoString.Text = selectedDevice.InfoString;
-                        // Anything but FBlockOpMode is shown in red.
-                        if (selectedDevice.DeviceState != FBlockState.FBlockOpMode )
+                        // Anything but Available is shown in red.
+                        if (selectedDevice.DeviceState != FBlockState.Available )
                         {
                             mToolStrip2_InfoString.ForeColor = Color.Red;
                         }
@@ -2096,7 +2096,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
                         GUIDataClasses.GDCFBlock selectedFBlock
                             = (GUIDataClasses.GDCFBlock)mSystemView.SelectedNode.Tag;
                         mToolStrip2_InfoString.Text = selectedFBlock.InfoString;
-                        if (selectedFBlock.FBlockState != FBlockState.FBlockOpMode )
+                        if (selectedFBlock.FBlockState != FBlockState.Available )
                         {
                             mToolStrip2_InfoString.ForeColor = Color.Red;
                         }

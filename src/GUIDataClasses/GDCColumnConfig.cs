@@ -635,7 +635,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor.GUIDataClasses
       int tmpFct = 0;
       // The class is used only when the attribute read returns OK, and otherwise stays None.
       if( (mFunctionNode != null) &&
-        ( mFunctionNode.GetAttrInt( Vector.MOST.FCatAttr.FCAT_ATTR_FUNCTION_CLASS, ref tmpFct ) == Vector.MOST.FCatResult.OK ) )
+        ( mFunctionNode.GetAttrInt( Vector.MOST.FCatAttr.FCAT_ATTR_FUNCTION_CLASS, ref tmpFct ) == Vector.MOST.FCatResult.FCAT_RC_OK ) )
       {
         fct = ( FunctionClass )tmpFct;
       }

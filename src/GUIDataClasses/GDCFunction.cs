@@ -310,8 +310,8 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor.GUIDataClasses
         public void PerformeSupervise()
         {
             // Ignore supervisions while we are not ready .. (Measurement not running, shadow service is dead etc.)
-            if (Core.Instance.MeasurementPhase != MeasurementPhase.NotRunning &&
-                Core.Instance.MeasurementPhase != Vector.CANalyzer.MeasurementPhase.Running)
+            if (Core.Instance.MeasurementPhase != MeasurementPhase.Init &&
+                Core.Instance.MeasurementPhase != MeasurementPhase.Running)
                     return;
 
             // SuperviseProperty
@@ -1006,6 +1006,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor.GUIDataClasses
                 case ParameterType.PARAMTYPE_BOOLEAN:
                     return paramShadow.ValueString;
                 case ParameterType.PARAMTYPE_BITSET:
+                case ParameterType.PARAMTYPE_STRING:
                     return Helpers.GetString(paramShadow);
                 default:
                     return string.Empty;
