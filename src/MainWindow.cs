@@ -1834,7 +1834,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             {
                 foreach (GUIDataClasses.GDCFunction function in mPropertyView_SelectedFunctions)
                 {
-                    selectedUserView.RemoveFunction(function);
+                    UserView_RemoveFunction(function);
                 }
                 // The snapshot is cleared, because its functions are no longer in the view, until
                 // the next SelectionChanged.

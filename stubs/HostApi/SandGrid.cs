@@ -671,7 +671,7 @@ namespace Divelements.SandGrid
             return index >= 0 && index < row.Cells.Count ? row.Cells[index].Text : string.Empty;
         }
 
-        private List<Line> Layout()
+        private List<Line> LayoutLines()
         {
             List<Line> lines = new List<Line>();
             int y = 0;
@@ -731,7 +731,7 @@ namespace Divelements.SandGrid
 
         private Hit HitTest(Point point)
         {
-            foreach (Line line in Layout())
+            foreach (Line line in LayoutLines())
             {
                 if (point.Y < line.Y || point.Y >= line.Y + line.Height || line.GroupText != null)
                 {
@@ -852,7 +852,7 @@ namespace Divelements.SandGrid
             base.OnPaint(e);
             Graphics graphics = e.Graphics;
             graphics.TranslateTransform(AutoScrollPosition.X, AutoScrollPosition.Y);
-            foreach (Line line in Layout())
+            foreach (Line line in LayoutLines())
             {
                 if (line.GroupText != null)
                 {

@@ -212,16 +212,19 @@ namespace HostStandIn
         public event WndOpenEventHandler WndOpenParamsChanged;
 
         /// <summary>
-        /// The network interface of the bus's own channel; other channels have none.
+        /// The network interface of the bus's own channel from the file; other channels have none.
         /// </summary>
         public INetworkInterface GetNetworkInterface(uint channel)
         {
-            return channel == mChannel ? this : null;
+            return channel == Number(mBus, "channel") ? this : null;
         }
 
+        /// <summary>
+        /// Only the bus's own channel is configured.
+        /// </summary>
         public IConfigChannel GetConfigChannel(uint channel)
         {
-            return channel == mChannel ? this : null;
+            return channel == Number(mBus, "channel") ? this : null;
         }
 
         public bool ChannelActive

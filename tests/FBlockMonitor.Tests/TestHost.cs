@@ -160,17 +160,52 @@ namespace FBlockMonitor.Tests
         public GridRow Row(string function) => Grid.Rows.Single(row => row.Cells[MainWindow.PVC_Function].Text == function);
 
         /// <summary>
+        /// Clicks the item of one of the main window's context menus, then closes the menu.
+        /// </summary>
+        public void ClickMenu(string menu, string item)
+        {
+            ContextMenuStrip strip = Field<ContextMenuStrip>(menu);
+            strip.Items.Cast<ToolStripItem>().Single(entry => entry.Text == item).PerformClick();
+            strip.Close();
+            Pump();
+        }
+
+        /// <summary>
+        /// Opens an FBlock on the System tab and asks it for its functions.
+        /// </summary>
+        public void ShowFunctions(TreeNode fblock)
+        {
+            Click(fblock);
+            Pump();
+            Item("mToolStrip2_FunctionIDsGet").PerformClick();
+            Pump();
+        }
+
+        /// <summary>
+        /// Adds a function shown in the grid to a user view through the row's context menu.
+        /// </summary>
+        public void AddToView(string function, string view = "Neue Gruppe 1")
+        {
+            Click(Row(function).Cells[MainWindow.PVC_Function], MouseButtons.Right);
+            ClickMenu("mPropertyView_CtxMnuRows", "In Funktionssicht aufnehmen " + view);
+        }
+
+        /// <summary>
         /// Handles the next dialog that opens, from within its modal loop.
         /// </summary>
         public static void OnDialog(Action<Form> action)
         {
             Timer timer = new Timer { Interval = 50 };
+            Stopwatch watch = Stopwatch.StartNew();
             timer.Tick += (sender, e) =>
             {
                 Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
-                if (dialog != null)
+                if (dialog != null || watch.ElapsedMilliseconds > 5000)
                 {
                     timer.Dispose();
+                }
+                if (dialog != null)
+                {
                     action(dialog);
                 }
             };
