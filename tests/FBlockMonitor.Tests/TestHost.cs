@@ -21,10 +21,10 @@ namespace FBlockMonitor.Tests
     {
         public static readonly string DataFolder = Path.Combine(Path.GetDirectoryName(typeof(TestHost).Assembly.Location), "data");
 
-        public TestHost(string folder = null, string catalogueFile = null)
+        public TestHost(string folder = null, string busFile = null)
         {
             Folder = folder ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "fbm-" + Guid.NewGuid())).FullName;
-            Form = new HostForm(catalogueFile ?? Path.Combine(DataFolder, "catalogue.xml"), Path.Combine(DataFolder, "bus.xml"),
+            Form = new HostForm(Path.Combine(DataFolder, "catalogue.xml"), busFile ?? Path.Combine(DataFolder, "bus.xml"),
                 ConfigurationFile, SettingsFile);
             Form.Show();
             Pump();
