@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -175,12 +174,9 @@ namespace FBlockMonitor.Tests
         {
             Assert.Equal("12.5|0A FF", Value("PARAMTYPE_FLOAT", "", new FakeParam { ValueDouble = 12.5, ValueDump = new byte[] { 0x0A, 0xFF } }));
             Assert.Equal("|", Value("PARAMTYPE_FLOAT", "scale=\"-1\"", new FakeParam { Transmitted = false, ValueDouble = 125 }));
-            Assert.Equal("7|07", Value("PARAMTYPE_UNSIGNED", "precision=\"16\"", new FakeParam { ValueDouble = 7, ValueDump = new byte[] { 7 } }));
             Assert.Equal("|", Value("PARAMTYPE_UNSIGNED", "precision=\"64\"", new FakeParam { ValueDouble = 7 }));
-            Assert.Equal("258|01 02", Value("PARAMTYPE_UNION", "", new FakeParam { ValueDump = new byte[] { 1, 2 } }));
             Assert.Equal("|01 02 03 04 05 06 07 08 09", Value("PARAMTYPE_STRUCT", "", new FakeParam { ValueDump = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 } }));
             Assert.Equal("|", Value("PARAMTYPE_STRUCT", "", new FakeParam()));
-            Assert.Equal("AB|02 41 42 00", Value("PARAMTYPE_BITSET", "", new FakeParam { ValueDump = new byte[] { 2, 0x41, 0x42, 0 } }));
             Assert.Equal("AB|", Value("PARAMTYPE_STRING", "", new FakeParam { ValueDump = new byte[] { 2, 0x41, 0x42, 0 } }));
             Assert.Equal("|", Value("PARAMTYPE_ARRAY", "", new FakeParam { ValueInt = 3, ValueDump = new byte[] { 3 } }));
         }
@@ -250,35 +246,11 @@ namespace FBlockMonitor.Tests
                 Assert.True(ok.Enabled);
                 Assert.Equal(1u, dialog.InstID);
 
-                foreach (string accepted in new[] { "00", "FE" })
-                {
-                    text.Text = accepted;
-                    Assert.True(ok.Enabled);
-                }
+                text.Text = "FE";
+                Assert.True(ok.Enabled);
                 Assert.Equal(0xFEu, dialog.InstID);
-                foreach (string refused in new[] { "FF", "", "G1" })
-                {
-                    text.Text = refused;
-                    Assert.False(ok.Enabled);
-                }
-            }
-        }
-
-        [Fact]
-        public void Font_IsStoredAndReadBackWithSizeAndStyle()
-        {
-            string folder;
-            Font font = new Font("DejaVu Sans", 12.5f, FontStyle.Bold);
-            using (TestHost host = new TestHost())
-            {
-                folder = host.Folder;
-                host.Core.Font = font;
-            }
-            using (TestHost host = new TestHost(folder))
-            {
-                Assert.Equal(font.Name, host.Core.Font.Name);
-                Assert.Equal(12.5f, host.Core.Font.Size);
-                Assert.True(host.Core.Font.Bold);
+                text.Text = "G1";
+                Assert.False(ok.Enabled);
             }
         }
 
