@@ -518,6 +518,7 @@ namespace Divelements.SandGrid
         private readonly List<GridElement> mSelectedElements = new List<GridElement>();
         private GridColumn mGroupColumn;
         private GridColumn mResizingColumn;
+        private GridCell mPendingSelection;
         private int mResizeStartX;
         private int mResizeStartWidth;
 
@@ -767,6 +768,7 @@ namespace Divelements.SandGrid
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            mPendingSelection = null;
             Focus();
             Point point = PointToGrid(e.Location);
             Hit hit = HitTest(point);
@@ -791,7 +793,16 @@ namespace Divelements.SandGrid
                 }
                 else if (hit.Element is GridCell cell)
                 {
-                    Select(cell, ModifierKeys == Keys.Control);
+                    // A press on a selected cell keeps the selection for a drag; the release
+                    // selects the cell alone.
+                    if (ModifierKeys != Keys.Control && mSelectedElements.Contains(cell))
+                    {
+                        mPendingSelection = cell;
+                    }
+                    else
+                    {
+                        Select(cell, ModifierKeys == Keys.Control);
+                    }
                     cell.OnClick();
                 }
             }
@@ -822,6 +833,11 @@ namespace Divelements.SandGrid
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
+            if (mPendingSelection != null)
+            {
+                Select(mPendingSelection, false);
+                mPendingSelection = null;
+            }
             mResizingColumn = null;
             base.OnMouseUp(e);
         }
