@@ -180,8 +180,7 @@ namespace FBlockMonitor.Tests
                 host.StartMeasurement();
                 host.ShowFunctions(host.SystemView.Nodes[0].Nodes[1]);
                 host.AddToView("Volume");
-                TestHost.Click(host.UserViews.Nodes[0]);
-                TestHost.Pump();
+                host.OpenView();
 
                 host.Click(host.Row("Volume").Cells[MainWindow.PVC_Supervise]);
                 Assert.Contains((0x22u, 1u, 0x400u), host.Bus.SupervisedProperties);
@@ -256,8 +255,7 @@ namespace FBlockMonitor.Tests
                 host.AddToView("Volume");
                 host.ShowFunctions(host.SystemView.Nodes[1].Nodes[1]);
                 host.AddToView("StationName");
-                TestHost.Click(host.UserViews.Nodes[0]);
-                TestHost.Pump();
+                host.OpenView();
                 Assert.Same(host.Grid.Columns[MainWindow.PVC_FBlock], host.Grid.GroupColumn);
 
                 host.Click(host.Grid.Columns[MainWindow.PVC_Function], MouseButtons.Right);
@@ -390,8 +388,7 @@ namespace FBlockMonitor.Tests
                     0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
                 Assert.Equal(new[] { "StationName", "Volume", "Mute" }, view.FunctionList.Select(f => Helpers.GetFunctionName(f.FBlockID, f.InstID, f.FunctionID)));
 
-                TestHost.Click(host.UserViews.Nodes[0]);
-                TestHost.Pump();
+                host.OpenView();
                 host.Click(host.Row("Volume").Cells[MainWindow.PVC_Supervise]);
                 Assert.Contains((0x22u, 1u, 0x400u), host.Bus.SupervisedProperties);
                 host.Click(host.Row("Volume").Cells[MainWindow.PVC_Function], MouseButtons.Right);
@@ -448,8 +445,7 @@ namespace FBlockMonitor.Tests
                 host.StartMeasurement();
                 host.ShowFunctions(host.SystemView.Nodes[0].Nodes[1]);
                 host.AddToView("Volume");
-                TestHost.Click(host.UserViews.Nodes[0]);
-                TestHost.Pump();
+                host.OpenView();
                 host.Click(host.Row("Volume").Cells[MainWindow.PVC_Supervise]);
                 host.Click(host.Grid.Columns[MainWindow.PVC_Function], MouseButtons.Right);
                 host.ClickMenu("mPropertyView_CtxMnuColumns", "Nach Funktionsblöcken gruppieren");

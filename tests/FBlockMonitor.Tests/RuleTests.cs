@@ -268,8 +268,7 @@ namespace FBlockMonitor.Tests
                 host.AddToView("Volume");
                 host.AddToView("Volume", "Neue Gruppe 2");
 
-                TestHost.Click(host.UserViews.Nodes[0]);
-                TestHost.Pump();
+                host.OpenView();
                 host.Click(host.Row("Volume").Cells[MainWindow.PVC_Supervise]);
                 host.Click(host.Row("Volume").Cells[MainWindow.PVC_Function]);
                 TestHost.KeyDown(host.Grid, Keys.Delete);

@@ -182,6 +182,15 @@ namespace FBlockMonitor.Tests
         }
 
         /// <summary>
+        /// Clicks a user view and waits for its functions in the grid.
+        /// </summary>
+        public void OpenView(int index = 0)
+        {
+            Click(UserViews.Nodes[index]);
+            Pump();
+        }
+
+        /// <summary>
         /// Adds a function shown in the grid to a user view through the row's context menu.
         /// </summary>
         public void AddToView(string function, string view = "Neue Gruppe 1")
