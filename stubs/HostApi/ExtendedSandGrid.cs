@@ -1,6 +1,6 @@
-// Stand-in for the maker's wrapper of the grid control (Vector.CANalyzer.ExtendedSandGrid): the
-// control, a text cell with an image, a text column, the renderer and the mouse edit mode, with
-// only the members that the monitor uses.
+// Stand-in for the maker's wrapper of the grid control: the control, a text cell with an image,
+// a text column, the renderer and the mouse edit mode, with only the members that the monitor
+// uses.
 using System.Drawing;
 using System.Windows.Forms;
 using Divelements.SandGrid;
