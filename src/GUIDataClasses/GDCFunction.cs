@@ -671,7 +671,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor.GUIDataClasses
                 int paramIndex = 0;
                 UpdateSubParamRows(mGridRow.NestedRows, paramList, ref paramIndex);
             }
-            else
+            else if (paramList.Count > 1)
                 CreateNestedGrid(mGridRow, paramList);
         }
 
@@ -880,9 +880,9 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor.GUIDataClasses
 
             int paramParentLevel = 0;
             int currentRowIndex = 0;
-            // This reads paramList[index] with no bounds check. It assumes at least one parameter
-            // follows the array's own entry.
-            if (!GetAttrInt(paramList[index].FCatNode, FCatAttr.FCAT_ATTR_LEVEL, out paramParentLevel))
+            // An array that is the last entry has no element after it; its level stays 0, so the
+            // loop is skipped and the rows below remove all its element rows.
+            if (index < paramList.Count && !GetAttrInt(paramList[index].FCatNode, FCatAttr.FCAT_ATTR_LEVEL, out paramParentLevel))
                 return;
             
             while (paramParentLevel > paramLevel)

@@ -25,11 +25,13 @@ namespace FBlockMonitor.Tests
     }
 
     /// <summary>
-    /// A function shadow with the time stamp that the test sets.
+    /// A function shadow with the time stamp and the parameters that the test sets.
     /// </summary>
     internal class FakeFunctionShadow : IFunctionShadow
     {
         public ulong TimeStamp { get; set; }
+
+        public List<IParamShadow> Params { get; } = new List<IParamShadow>();
 
         public uint FBlockID { get; set; }
 
@@ -49,7 +51,7 @@ namespace FBlockMonitor.Tests
 
         public void GetParamList(uint historyIndex, ref List<IParamShadow> paramList, uint maxParams)
         {
-            paramList = new List<IParamShadow>();
+            paramList = new List<IParamShadow>(Params);
         }
 
         public void RequestParamValues()

@@ -4,8 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Divelements.SandGrid;
+using HostStandIn;
 using Vector.CANalyzer.ExtendedSandGrid;
+using Vector.CANalyzer.MOST;
 using Vector.CANalyzer.MOST.FBlockMonitor;
 using Vector.CANalyzer.MOST.FBlockMonitor.GUIDataClasses;
 using Vector.MOST;
@@ -169,6 +172,20 @@ namespace FBlockMonitor.Tests
                 Assert.True(structure.Expanded);
                 Assert.Equal(new[] { "Band", "Kilohertz" }, structure.NestedRows.Select(row => row.Cells[MainWindow.PVC_Function].Text));
                 Assert.Equal(new[] { "FM", "16" }, structure.NestedRows.Select(row => row.Cells[MainWindow.PVC_Value].Text));
+
+                // A function whose parameters go from two to none keeps its row through the updates.
+                FakeParam Param(string name) => new FakeParam { FCatNode = new CatalogueNode(XElement.Parse("<Parameter name=\"" + name + "\" type=\"PARAMTYPE_UNSIGNED\" level=\"1\" />")) };
+                FakeFunctionShadow shadow = new FakeFunctionShadow { Params = { Param("Hours"), Param("Minutes") } };
+                GDCFunction timer = new GDCFunction(shadow);
+                GridRow row = timer.GridRow;
+                Assert.Equal(2, ((NestedGridRow)row.NestedRows.Single()).NestedGrid.Rows.Count);
+                shadow.Params.Clear();
+                for (int update = 0; update < 2; update++)
+                {
+                    timer.MarkForUpdate();
+                    timer.Update();
+                }
+                Assert.Empty(row.NestedRows);
             }
         }
 
