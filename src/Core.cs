@@ -1469,11 +1469,8 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
         //########################################################        
         public void Dispose()
         {
-            // FBlocks are registered from the SystemView selection.
-            if (this.DisplayMode == DisplayMode.SystemView)
-            {
-                UnregisterFBlocks();
-            }
+            // FBlocks are registered from the SystemView selection, whichever view is shown.
+            UnregisterFBlocks();
 
             mDeviceList.Clear();
             mFCatList.Clear();

@@ -531,7 +531,11 @@ namespace FBlockMonitor.Tests
                 TestHost.Invoke(host.Window, "OnHelpRequested", new HelpEventArgs(Point.Empty));
                 Assert.Equal(new uint[] { 200, 200 }, host.Form.App.HelpContexts);
 
+                TestHost.Click(host.SystemView.Nodes[0].Nodes[1]);
+                host.OpenView();
+                IFBlockShadow shadow = ((GDCFBlock)host.SystemView.Nodes[0].Nodes[1].Tag).FBlockShadow;
                 host.Form.Close();
+                Assert.Null(shadow.GetType().GetField("FunctionListChanged", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shadow));
                 Assert.Null(Core.Instance);
                 Assert.True(host.Window.IsDisposed);
                 Assert.True(File.Exists(host.ConfigurationFile));
