@@ -479,6 +479,12 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             {
                 mFCatView.SelectedNode = mFCatView.Nodes[0];
             }
+            // Each configuration change calls this again, so the handlers are detached before
+            // they are attached, and run once an event.
+            mFCatView.MouseDown -= new MouseEventHandler(mFCatView_MouseDown);
+            mFCatView.GotFocus -= new EventHandler(mFCatView_GotFocus);
+            mFCatView.AfterSelect -= new TreeViewEventHandler(mFCatView_AfterSelect);
+            mFCatView.KeyDown -= new KeyEventHandler(mFCatView_KeyDown);
             mFCatView.MouseDown += new MouseEventHandler(mFCatView_MouseDown);
             mFCatView.GotFocus += new EventHandler(mFCatView_GotFocus);
             mFCatView.AfterSelect += new TreeViewEventHandler(mFCatView_AfterSelect);

@@ -516,6 +516,10 @@ namespace FBlockMonitor.Tests
                 host.Find<TabControl>("mTabControl").SelectedIndex = 0;
                 host.Bus.ChangeConfiguration();
                 Assert.Equal("FCat", host.Find<TabControl>("mTabControl").SelectedTab.Text);
+                int rebuilt = 0;
+                host.Core.FunctionListChanged += (sender, e) => rebuilt++;
+                TestHost.Click(host.FCatView.SelectedNode);
+                Assert.Equal(1, rebuilt);
 
                 host.StartMeasurement();
                 host.Item("mToolStrip1_RemoveInactive").PerformClick();
