@@ -217,6 +217,8 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             // order.
             if (e.TabPageIndex == 0)
             {
+                // The device list may have changed while another tab was shown.
+                SystemView_Update();
                 if (Core.Instance.DisplayMode == DisplayMode.FCatView)
                 {
                     // set DisplayMode agreeing with content of selected TabPage
@@ -692,8 +694,8 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
 
         private void SystemView_OnDeviceListChanged(object sender, EventArgs e)
         {
-            // The tree is rebuilt only while its tab is shown. Switching to the tab does not
-            // rebuild it here, so a hidden tab can show an old device list until the next change.
+            // The tree is rebuilt only while its tab is shown. mTabControl_Selected rebuilds it
+            // when the tab is shown again.
             if (mTabControl.SelectedTab == mSystemTab)
             {
                 SystemView_Update();

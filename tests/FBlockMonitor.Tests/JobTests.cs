@@ -96,9 +96,14 @@ namespace FBlockMonitor.Tests
                 Assert.True(devices[0].NodeFont.Italic);
                 Assert.Null(devices[1].NodeFont);
 
+                // The registry answers on the FCat tab; the tree follows when its tab is shown again.
+                host.Item("mToolStrip1_RemoveInactive").PerformClick();
+                TabControl tabs = host.Find<TabControl>("mTabControl");
+                tabs.SelectedIndex = 1;
                 host.Item("mToolStrip1_CentralRegistryGet").PerformClick();
                 TestHost.Pump();
                 Assert.Equal(1, host.Bus.FBlockListRequests);
+                tabs.SelectedIndex = 0;
                 Assert.Equal(3, host.SystemView.Nodes.Count);
             }
         }
