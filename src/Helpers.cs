@@ -30,9 +30,11 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             if (DialogResult.OK == diag.ShowDialog())
             {
                 instID = diag.InstID;
+                diag.Dispose();
             }
             else // cancel => return empty list
             {
+                diag.Dispose();
                 return gdcFunctionList;
             }
 

@@ -1634,8 +1634,8 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             if (mMouseDownPoint.X < 0 || mMouseDownPoint.Y < 0)
                 return;
 
-            // The drag starts only once both X and Y differ from the press point by at least 3 px.
-            if (Math.Abs(e.X - mMouseDownPoint.X) < 3 || Math.Abs(e.Y - mMouseDownPoint.Y) < 3)
+            // The drag starts once X or Y differs from the press point by at least 3 px.
+            if (Math.Abs(e.X - mMouseDownPoint.X) < 3 && Math.Abs(e.Y - mMouseDownPoint.Y) < 3)
                 return;
 
             // The sentinel is reset before DoDragDrop so that moves arriving during or after the
@@ -2010,7 +2010,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
 
         private void mToolStrip1_Font_Click(object sender, EventArgs e)
         {
-            // A fresh dialog is created on each click and never disposed here.
+            // A fresh dialog is created on each click and disposed after it is closed.
             FontDialog fd = new FontDialog();
             fd.Font = Core.Instance.Font;
             try
@@ -2036,6 +2036,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
                                 MessageBoxIcon.Warning
                                 );
             }
+            fd.Dispose();
         }
 
         private void ToolStrip2_Update()

@@ -44,7 +44,7 @@ namespace Vector.CANalyzer.MOST.FBlockMonitor
             // cut: [Ctrl+x], [Shift+Del]
             // copy: [Ctrl+c], [Ctrl+Ins]
             // paste: [Ctrl+v], [Shift+Ins]
-            if ((e.KeyCode == Keys.X || e.KeyCode == Keys.C || e.KeyCode == Keys.V || e.KeyCode == Keys.Insert) && 
+            if ((e.KeyCode == Keys.X || e.KeyCode == Keys.C || e.KeyCode == Keys.V || e.KeyCode == Keys.Insert || e.KeyCode == Keys.Delete) && 
                 (e.Modifiers == Keys.Control || e.Modifiers == Keys.Shift))
             {
                 return;
